@@ -1,0 +1,27 @@
+using log4net;
+using System;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Data;
+
+namespace IxtaNix
+{
+    /// <summary>
+    /// WPF value converter for Bluetooth bindings. Convert ignores its input and always yields
+    /// Visible, and ConvertBack refuses to run.
+    /// </summary>
+    public class VisibilityConverterBT : System.Windows.Data.IValueConverter
+    {
+        private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return Visibility.Visible;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}
