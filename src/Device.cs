@@ -247,4 +247,37 @@ namespace IxtaNix
 
 
     }
+
+    /// <summary>
+    /// Kind of an audio endpoint: Normal is the computer's internal speaker or microphone,
+    /// Integrated another jack or display output of the computer, NotDetected one whose form
+    /// factor Windows does not know.
+    /// </summary>
+    public enum DeviceType
+    {
+        Normal,
+        USB,
+        Bluetooth,
+        BluetoothHandsFree,
+        Integrated,
+        NotDetected
+    }
+
+    /// <summary>
+    /// Windows' form factors of an audio endpoint.
+    /// </summary>
+    public enum EndpointFormFactor
+    {
+        RemoteNetworkDevice = 0,
+        Speakers = 1,
+        LineLevel = 2,
+        Headphones = 3,
+        Microphone = 4,
+        Headset = 5,
+        Handset = 6,
+        UnknownDigitalPassthrough = 7,
+        SPDIF = 8,
+        DigitalAudioDisplayDevice = 9,
+        UnknownFormFactor = 10
+    }
 }

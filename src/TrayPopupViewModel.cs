@@ -835,4 +835,11 @@ namespace IxtaNix
         /// </summary>
         public Device DefaultBuiltInMic { get; private set; }
     }
+
+    /// <summary>
+    /// View model of the tray popup.
+    /// </summary>
+    public interface ITrayPopupVM
+    {
+    }
 }

@@ -7,8 +7,8 @@ using System.Windows.Data;
 namespace IxtaNix
 {
     /// <summary>
-    /// WPF value converter for Bluetooth bindings. Convert ignores its input and always yields
-    /// Visible, and ConvertBack refuses to run.
+    /// WPF value converter for Bluetooth bindings. Convert yields Visible for true and Collapsed
+    /// otherwise, and ConvertBack refuses to run.
     /// </summary>
     public class VisibilityConverterBT : System.Windows.Data.IValueConverter
     {
@@ -16,7 +16,7 @@ namespace IxtaNix
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return Visibility.Visible;
+            return (value is bool && (bool)value) ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
