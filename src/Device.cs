@@ -33,6 +33,7 @@ namespace IxtaNix
         {
             this.ID = ID;
             this.FriendlyName = FriendlyName;
+            this.State = state;
         }
         #endregion constructor
 
@@ -242,6 +243,12 @@ namespace IxtaNix
         public bool Equals(Device other)
         {
             return this.ID == other.ID;
+        }
+
+        public override bool Equals(object obj)
+        {
+            Device other = obj as Device;
+            return other != null && Equals(other);
         }
         #endregion IEquatable
 

@@ -357,8 +357,7 @@ namespace IxtaNix
             }
             oldIDs = new HashSet<string>(devices.Select(d => d.ID));
             var removed = CaptureDevices.Where(vm => !oldIDs.Contains(vm.ID));
-            Device newData_removed = removed.FirstOrDefault();
-            if (newData_removed != null)
+            foreach (Device newData_removed in removed.ToList())
             {
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
@@ -403,9 +402,9 @@ namespace IxtaNix
                 if (render == null)
                     render = CurrentRenderDevice;
 
-                if (render.DeviceType != DeviceType.Normal)
+                if (render?.DeviceType != DeviceType.Normal)
                 {
-                    string[] nameString = render.FriendlyName.Split(' ');
+                    string[] nameString = render?.FriendlyName.Split(' ');
                     List<Device> captureList = new List<Device>();
                     List<Device> captureList2 = new List<Device>();
                     if ((render != null) && (render.FriendlyName != null))
@@ -496,7 +495,7 @@ namespace IxtaNix
                 GASender.trackEvent("input_devices",
                     "Device",
                     "SelectInputDevice",
-                    CurrentCaptureDevice.ToString(),
+                    CurrentCaptureDevice?.ToString(),
                     "0",
                     true,
                     false);
@@ -611,7 +610,8 @@ namespace IxtaNix
             //Hide BTHF from UI
             if (renderDevice.DeviceType == DeviceType.BluetoothHandsFree)
             {
-                BTHFRenderDevices.Add(renderDevice);
+                if (!CollectionContains(BTHFRenderDevices, renderDevice))
+                    BTHFRenderDevices.Add(renderDevice);
                 return null;
             }
             renderDevice.BTDevice = Util.CheckIFBTDevice(device, renderDevice);

@@ -37,7 +37,10 @@ namespace IxtaNix.Tests
                 new Device("{0.0.0.00000000}.{a}", "Speakers", DeviceState.Active)
             };
 
-            Assert.Contains(new Device("{0.0.0.00000000}.{a}", "Headphones", DeviceState.Unplugged), devices);
+            Device unplugged = new Device("{0.0.0.00000000}.{a}", "Headphones", DeviceState.Unplugged);
+            Assert.Contains(unplugged, devices);
+            Assert.True(Equals(devices[0], unplugged));
+            Assert.Equal(DeviceState.Unplugged, unplugged.State);
             Assert.DoesNotContain(new Device("{0.0.0.00000000}.{b}", "Speakers", DeviceState.Active), devices);
         }
     }
