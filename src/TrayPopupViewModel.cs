@@ -480,7 +480,7 @@ namespace IxtaNix
                             Device d = deviceLocalList.FirstOrDefault();
                             if (d != null)
                             {
-                                CurrentCaptureDevice = deviceLocalList.FirstOrDefault();
+                                CurrentCaptureDevice = d;
                                 DefaultBuiltInMic = CurrentCaptureDevice;
                             }
                         }
@@ -693,7 +693,7 @@ namespace IxtaNix
 
         private bool CollectionContains(ObservableCollection<Device> coll, Device obj)
         {
-            return ((IEnumerable<Device>)coll).Contains(obj);
+            return coll.Contains(obj);
         }
 
         private void DeviceStateChange(string DeviceId, DeviceState NewState)
