@@ -294,13 +294,13 @@ namespace IxtaNix
             {
                 foreach (MMDevice d in inserted)
                 {
-                    Device newData_added = AddRenderDevice(d);
-                    if (newData_added != null)
+                    Device addedDevice = AddRenderDevice(d);
+                    if (addedDevice != null)
                     {
                         // USB endpoints are made the system default only on later rescans. Devices
                         // already present at startup (initial == true) are left as they are.
-                        if (!initial && newData_added.DeviceType == DeviceType.USB)
-                            SetDevice(newData_added);
+                        if (!initial && addedDevice.DeviceType == DeviceType.USB)
+                            SetDevice(addedDevice);
                         log.Debug("Render Device :" + d.FriendlyName + " Added");
                     }
                 }
@@ -348,22 +348,22 @@ namespace IxtaNix
             {
                 foreach (MMDevice d in inserted)
                 {
-                    Device newData_added = AddCaptureDevice(d);
+                    Device addedDevice = AddCaptureDevice(d);
                     //If Device Type is First party USB set as default
-                    if (!initial && newData_added != null && newData_added.DeviceType == DeviceType.USB)
-                        SetDevice(newData_added);
+                    if (!initial && addedDevice != null && addedDevice.DeviceType == DeviceType.USB)
+                        SetDevice(addedDevice);
                     log.Debug("Capture Device :" + d.FriendlyName + " Added");
                 }
             }
             oldIDs = new HashSet<string>(devices.Select(d => d.ID));
             var removed = CaptureDevices.Where(vm => !oldIDs.Contains(vm.ID));
-            foreach (Device newData_removed in removed.ToList())
+            foreach (Device removedDevice in removed.ToList())
             {
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    CaptureDevices.Remove(newData_removed);
+                    CaptureDevices.Remove(removedDevice);
                 }));
-                log.Debug("Capture Device :" + newData_removed.FriendlyName + " Removed");
+                log.Debug("Capture Device :" + removedDevice.FriendlyName + " Removed");
             }
             UpdateDeviceState(devices, CaptureDevices);
         }
@@ -375,11 +375,11 @@ namespace IxtaNix
         {
             foreach (MMDevice device in devices)
             {
-                Device newData = deviceCollection.Where(v => v.ID == device.ID).FirstOrDefault();
-                if (newData != null)
+                Device listedDevice = deviceCollection.Where(v => v.ID == device.ID).FirstOrDefault();
+                if (listedDevice != null)
                 {
-                    newData.State = device.State;
-                    newData.ConnectStateText = device.State == DeviceState.Active ? ConnectedText : NotConnectedText;
+                    listedDevice.State = device.State;
+                    listedDevice.ConnectStateText = device.State == DeviceState.Active ? ConnectedText : NotConnectedText;
                 }
             }
         }
@@ -561,14 +561,14 @@ namespace IxtaNix
                 MMDevice dev = GetCurrent(DataFlow.Render, Role.Multimedia);
                 if (dev != null)
                 {
-                    Device newData = RenderDevices.Where(vm => vm.ID == dev.ID).FirstOrDefault();
-                    if (newData != null)
+                    Device listedDevice = RenderDevices.Where(vm => vm.ID == dev.ID).FirstOrDefault();
+                    if (listedDevice != null)
                     {
-                        CurrentRenderDevice = newData;
+                        CurrentRenderDevice = listedDevice;
                     }
-                    else if ((newData = CheckinBTHFCollection(dev)) != null)
+                    else if ((listedDevice = CheckinBTHFCollection(dev)) != null)
                     {
-                        CurrentRenderDevice = newData;
+                        CurrentRenderDevice = listedDevice;
                     }
                 }
             }
@@ -579,10 +579,10 @@ namespace IxtaNix
                 MMDevice dev = GetCurrent(DataFlow.Capture, Role.Multimedia);
                 if (dev != null)
                 {
-                    Device newData = CaptureDevices.Where(vm => vm.ID == dev.ID).FirstOrDefault();
-                    if (newData != null)
+                    Device listedDevice = CaptureDevices.Where(vm => vm.ID == dev.ID).FirstOrDefault();
+                    if (listedDevice != null)
                     {
-                        CurrentCaptureDevice = newData;
+                        CurrentCaptureDevice = listedDevice;
                     }
                 }
             }
